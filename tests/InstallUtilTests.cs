@@ -14,6 +14,9 @@ namespace InstallerDLL.Tests
 		// The installer's staging folder under Mono, where Environment.SystemDirectory is empty.
 		private const string TEMP_PATH = "/TEMP/OggSync";
 
+		// Mono's installutil.exe, from Debian's mono-devel.
+		private const string INSTALLUTIL = "/usr/lib/mono/4.5/installutil.exe ";
+
 		private static readonly string strRepository = Path.GetFullPath(AppDomain.CurrentDomain.BaseDirectory + "/../../../..");
 
 		private readonly string strRegistry = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
@@ -50,7 +53,7 @@ namespace InstallerDLL.Tests
 		private string InstallUtil(string strArguments)
 		{
 			Run("sh", "\"" + Path.Combine(strRepository, "stubs/activesync.sh") + "\" \"" + strActiveSync + "\"");
-			return Run("mono", "/usr/lib/mono/4.5/installutil.exe " + strArguments);
+			return Run("mono", INSTALLUTIL + strArguments);
 		}
 
 		[Fact]
@@ -69,7 +72,7 @@ namespace InstallerDLL.Tests
 		[Fact]
 		public void InstallWithoutActiveSyncFailsAndKeepsStagedFiles()
 		{
-			string strOutput = Run("mono", "/usr/lib/mono/4.5/installutil.exe OggSyncInstaller.dll");
+			string strOutput = Run("mono", INSTALLUTIL + "OggSyncInstaller.dll");
 
 			Assert.Contains("Can not create installer of type InstallerDLL.OggSyncInstaller", strOutput);
 			Assert.Equal(2, Directory.GetFiles(TEMP_PATH).Length);
