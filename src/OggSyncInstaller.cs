@@ -136,6 +136,10 @@ namespace InstallerDLL
 				// Open CEAPPMGR.EXE key in HKEY_LOCAL_MACHINE sub key.
 				RegistryKey rkey = Registry.LocalMachine.OpenSubKey(CEAPPMGR_PATH);
 
+				// Throw an exception if we cannot open the CEAPPMGR.EXE key
+				if(rkey == null)
+					throw(new Exception("CEAPPMGR.EXE is not installed."));
+
 				// Read CEAPPMGR.EXE install path from the CEAPPMGR.EXE key.
 				string strCeappmgrPath = (string)rkey.GetValue(null);
 
